@@ -62,7 +62,7 @@ namespace VBETools
                 Globals.WriteLogEntry("VBE OnDisconnection start");
 
                 // Delete VBE dropdown menu, must happen before ReleaseComObject(Globals.xl, Globals.addIn & Globals.vbe)
-                if (Globals.menus != null) Globals.menus.RemoveVBEMenus(onDisconnect: true);
+                if (Globals.menus != null) Globals.menus.RemoveVBEMenus(closing: true);
             }
             catch (Exception e)
             {

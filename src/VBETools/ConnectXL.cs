@@ -86,6 +86,42 @@ namespace VBETools
         {
         }
 
+        /// <summary>
+        /// Puts the rename button on Excel's right-click menu for ActiveX controls on a sheet.
+        /// </summary>
+        void InitializeAddIn()
+        {
+            Globals.WriteLogEntry("Excel InitializeAddIn start");
+            CommandBars cbs = null;
+            CommandBar cb = null;
+            CommandBarControls cbcs = null;
+            try
+            {
+                if (oBtn == null && Globals.GetRegistryValue("RenameControl", "Y").Equals("Y"))
+                {
+                    cbs = Globals.xl.CommandBars;
+                    cb = cbs["ActiveX Control"];
+                    cbcs = cb.Controls;
+                    oBtn = (CommandBarButton)cbcs.Add(MsoControlType.msoControlButton, Temporary: true);
+                    oBtn.Caption = "Rename Control and Code";
+                    oBtn.Tag = psMENU_TAG;
+                    oBtn.BeginGroup = true;
+                    oBtn.Click += BtnClick;
+                }
+            }
+            catch (Exception e)
+            {
+                Globals.WriteLogEntry("Error " + e.Message);
+            }
+            finally
+            {
+                if (cbcs != null) Marshal.ReleaseComObject(cbcs);
+                if (cb != null) Marshal.ReleaseComObject(cb);
+                if (cbs != null) Marshal.ReleaseComObject(cbs);
+            }
+            Globals.WriteLogEntry("Excel InitializeAddIn end");
+        }
+
         public void BtnClick(CommandBarButton button, ref bool cancelDefault)
         {
             try
@@ -135,6 +171,43 @@ namespace VBETools
         }
         #endregion
 
+        /// <summary>
+        /// The ribbon button: stops a running recording, or else records a new macro into a new
+        /// workbook and watches for the recording to end.
+        /// </summary>
+        public void RecAtMarkClick(IRibbonControl control)
+        {
+            CommandBars oCmdBars = null;
+            try
+            {
+                if (isXlRecording)
+                {
+                    oCmdBars = Globals.xl.CommandBars;
+                    oCmdBars.ExecuteMso("MacroRecord");
+                }
+                else
+                {
+                    mMacroName = "VBETools" + DateTime.Now.ToString("yyyyMMddHHmmss");
+                    // Record New Macro: the name, no shortcut key, stored in a new workbook (2).
+                    if (Globals.xl.Dialogs[XlBuiltInDialog.xlDialogRecordMacro].Show(mMacroName, Type.Missing, 2))
+                    {
+                        timer = new System.Windows.Forms.Timer { Interval = 500 };
+                        timer.Tick += CheckIfRecording;
+                        timer.Start();
+                    }
+                }
+                Globals.recAtMark.Ribbon.Invalidate();
+            }
+            catch (Exception e)
+            {
+                Globals.WriteLogEntry("Error " + e.Message);
+            }
+            finally
+            {
+                if (oCmdBars != null) Marshal.ReleaseComObject(oCmdBars);
+            }
+        }
+
         string mRecordMacroText = "";
         string mMacroName = "";
 
@@ -149,6 +222,7 @@ namespace VBETools
                 Globals.recAtMark.MoveRecordedCode(mMacroName);
 
                 // stop timer
+                timer.Stop();
                 timer = null;
                 Globals.recAtMark.Ribbon.Invalidate();
             }

@@ -60,6 +60,26 @@ namespace VBETools
     }
 
     /// <summary>
+    /// The event interface of PerfTestSingle and PerfTestGlobal; they raise no events.
+    /// </summary>
+    [ComVisible(true)]
+    [Guid("6F0C35B2-8E44-4C1A-9B1D-3A7E2C5D9F10")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
+    public interface IPerfTestEvents
+    {
+    }
+
+    /// <summary>
+    /// The event interface of PerfTestResult; it raises no events.
+    /// </summary>
+    [ComVisible(true)]
+    [Guid("B3E9A7D4-1C62-4F85-A0B8-5D4E6F7A8C21")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
+    public interface IPerfTestResultEvents
+    {
+    }
+
+    /// <summary>
     /// Marked Flags, so each value is a single bit and the values can be ORed together, for example
     /// ResultWindow | File, which is 6.
     /// </summary>

@@ -113,6 +113,189 @@ namespace VBETools
         #region Methods
 
         /// <summary>
+        /// Builds the menus, toolbars and hot keys that the options enable, after removing what an
+        /// earlier call built. A missing option counts as "Y".
+        /// </summary>
+        public void SetUpVBEMenus()
+        {
+            Globals.WriteLogEntry("SetUpVBEMenus start");
+            RemoveVBEMenus();
+
+            // Adding Performance Tester calls and the nudge hot keys need a licence or the trial.
+            var licensed = mLicense.State == LicenseState.Licensed
+                           || mLicense.State == LicenseState.InTrial;
+
+            CommandBar cb = null;
+            CommandBarControls cbcs = null;
+            CommandBarControls popupControls = null;
+            CommandBarPopup popup = null;
+            try
+            {
+                cb = Globals.GetCommandBar("Menu Bar", 0, 1);
+                cbcs = cb.Controls;
+                popup = (CommandBarPopup)AddControl(cbcs, MsoControlType.msoControlPopup, msMENU_TEXT, "Menu");
+                popupControls = popup.Controls;
+                btnAbout = (CommandBarButton)AddControl(popupControls, MsoControlType.msoControlButton, msMENU_ABOUT, "Options");
+
+                if (Globals.GetRegistryValue("EnablePerfTest", "Y").Equals("Y"))
+                {
+                    if (licensed)
+                    {
+                        AddControl(popupControls, MsoControlType.msoControlButton, "Performance Tester: Add Calls...", "AddPerfTestCalls").BeginGroup = true;
+                    }
+                    AddControl(popupControls, MsoControlType.msoControlButton, "Performance Tester: Remove Calls from Project", "RemoveCallsFromProject").BeginGroup = !licensed;
+                    AddControl(popupControls, MsoControlType.msoControlButton, "Performance Tester: Remove Calls from Module", "RemoveCallsFromModule");
+                    AddControl(popupControls, MsoControlType.msoControlButton, "Performance Tester: Show Results Window", "ShowPerfTestWindow");
+                }
+                if (Globals.GetRegistryValue("EnableRecAtMark", "Y").Equals("Y"))
+                {
+                    AddControl(popupControls, MsoControlType.msoControlButton, "Set Recording Position", "SetRecordPos").BeginGroup = true;
+                    AddControl(popupControls, MsoControlType.msoControlButton, "Remove Recording Position", "RemoveRecordPos");
+                }
+                if (Globals.GetRegistryValue("EnableCloseWindows", "Y").Equals("Y"))
+                {
+                    // The VBE's Window menu has the fixed id 30009.
+                    AddBarControl((CommandBarPopup)cb.FindControl(Id: 30009), null, "Close All Windows", "CloseWindows");
+                }
+            }
+            catch (Exception e)
+            {
+                Globals.WriteLogEntry("Error " + e.Message);
+            }
+            finally
+            {
+                if (popupControls != null) Marshal.ReleaseComObject(popupControls);
+                if (cbcs != null) Marshal.ReleaseComObject(cbcs);
+                if (cb != null) Marshal.ReleaseComObject(cb);
+            }
+
+            if (Globals.GetRegistryValue("RenameControl", "Y").Equals("Y"))
+            {
+                AddBarControl(null, "MSForms Control", "Rename Control and Code", "RenameControl");
+            }
+            if (Globals.GetRegistryValue("EnableModuleSize", "Y").Equals("Y"))
+            {
+                btnModSize = (CommandBarButton)AddBarControl(null, "Standard", "N/A", "ModuleSize");
+                if (btnModSize != null) btnModSize.Style = MsoButtonStyle.msoButtonCaption;
+            }
+            if (Globals.GetRegistryValue("EnableControlNudger", "Y").Equals("Y"))
+            {
+                AddNudgerToolbar();
+            }
+
+            var nudgeKeys = licensed && Globals.GetRegistryValue("EnableNudgeKeys", "Y").Equals("Y");
+            // Alt moves, Shift+Alt drags the top/left edge, Ctrl+Alt the bottom/right edge; a null
+            // procedure unhooks the key.
+            foreach (var key in new[] { OnKey.KEY_LEFT, OnKey.KEY_UP, OnKey.KEY_RIGHT, OnKey.KEY_DOWN })
+            {
+                foreach (var shift in new[] { OnKey.MOD_ALT, OnKey.MOD_ALT | OnKey.MOD_SHIFT, OnKey.MOD_ALT | OnKey.MOD_CONTROL })
+                {
+                    onKey.RegisterOnKey(key, shift, nudgeKeys ? NudgeKeys : (OnKey.HotKeyClick)null);
+                }
+            }
+
+            timer.Enabled = true;
+            Globals.WriteLogEntry("SetUpVBEMenus end");
+        }
+
+        /// <summary>
+        /// Adds a control with the VBE Tools tag and action to the pop-up, or else to the named bar,
+        /// and keeps it so that RemoveVBEMenus deletes it. Returns null when there is no such bar.
+        /// </summary>
+        private CommandBarControl AddBarControl(CommandBarPopup popup, string barName, string caption, string action)
+        {
+            CommandBar cb = null;
+            CommandBarControls cbcs = null;
+            try
+            {
+                if (popup == null)
+                {
+                    cb = Globals.GetCommandBar(barName, 0, 0);
+                    cbcs = cb.Controls;
+                }
+                else
+                {
+                    cbcs = popup.Controls;
+                }
+                var control = AddControl(cbcs, MsoControlType.msoControlButton, caption, action);
+                control.BeginGroup = true;
+                return control;
+            }
+            catch (Exception e)
+            {
+                Globals.WriteLogEntry("Error " + e.Message);
+                return null;
+            }
+            finally
+            {
+                if (cbcs != null) Marshal.ReleaseComObject(cbcs);
+                if (cb != null) Marshal.ReleaseComObject(cb);
+                if (popup != null) Marshal.ReleaseComObject(popup);
+            }
+        }
+
+        private CommandBarControl AddControl(CommandBarControls controls, MsoControlType type, string caption, string action)
+        {
+            var control = controls.Add(type, Temporary: true);
+            control.Caption = caption;
+            control.Tag = psMENU_TAG;
+            control.Parameter = psMENU_TAG + action;
+            if (control is CommandBarButton button)
+            {
+                button.Click += BtnClick;
+            }
+            mControls.Add(control);
+            return control;
+        }
+
+        /// <summary>
+        /// Adds the "VBE Tools Control Nudger" toolbar where RemoveVBEMenus saved it.
+        /// </summary>
+        private void AddNudgerToolbar()
+        {
+            CommandBars cbs = null;
+            CommandBar cb = null;
+            CommandBarControls cbcs = null;
+            try
+            {
+                cbs = Globals.vbe.CommandBars;
+                cb = cbs.Add("VBE Tools Control Nudger", MsoBarPosition.msoBarTop, false, true);
+                cbcs = cb.Controls;
+                var combo = (CommandBarComboBox)AddControl(cbcs, MsoControlType.msoControlComboBox, "Nudge:", "NudgeEdge");
+                combo.AddItem("Control");
+                combo.AddItem("Top/Left Edge");
+                combo.AddItem("Bottom/Right Edge");
+                combo.ListIndex = 1;
+                combo.Style = MsoComboStyle.msoComboLabel;
+                combo.Change += DdChange;
+                foreach (var dir in new[] { "Left", "Right", "Up", "Down" })
+                {
+                    ((CommandBarButton)AddControl(cbcs, MsoControlType.msoControlButton, dir, "Nudge" + dir))
+                        .Style = MsoButtonStyle.msoButtonCaption;
+                }
+
+                cb.Position = (MsoBarPosition)int.Parse(Globals.GetRegistryValue("NudgeBarPos", ((int)MsoBarPosition.msoBarTop).ToString()));
+                var row = Globals.GetRegistryValue("NudgeBarRow", "");
+                if (row.Length > 0) cb.RowIndex = int.Parse(row);
+                var top = Globals.GetRegistryValue("NudgeBarTop", "");
+                if (top.Length > 0) cb.Top = int.Parse(top);
+                var left = Globals.GetRegistryValue("NudgeBarLeft", "");
+                if (left.Length > 0) cb.Left = int.Parse(left);
+                cb.Visible = Globals.GetRegistryValue("NudgeBarVis", "Y").Equals("Y");
+            }
+            catch (Exception e)
+            {
+                Globals.WriteLogEntry("Error " + e.Message);
+            }
+            finally
+            {
+                if (cbcs != null) Marshal.ReleaseComObject(cbcs);
+                if (cb != null) Marshal.ReleaseComObject(cb);
+                if (cbs != null) Marshal.ReleaseComObject(cbs);
+            }
+        }
+
+        /// <summary>
         /// Removes all the VBE menus and controls.
         /// </summary>
         public void RemoveVBEMenus(bool closing = false)

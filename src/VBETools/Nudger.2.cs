@@ -28,7 +28,7 @@ namespace VBETools
 				// oCtl is a UserForm selected from the Project Explorer
 				// 'oCtl' is not the Form object but rather the VBComponent object
 				VBComponent oCtlComponent = null;
-				Properties properties = null;
+				Microsoft.Vbe.Interop.Properties properties = null;
 				Property prop = null;
 				try {
 					oCtlComponent = (VBComponent)oCtl;

@@ -408,7 +408,7 @@ namespace VBETools
                             // declarations prevents a duplicate.
                             for (int i = 1; i <= tmpCM.CountOfDeclarationLines; i++)
                             {
-                                if (tmpCM.get_Lines(i, 1).Equals("Dim " + formPerfTestOptions.VarName + " As New VBETools." + formPerfTestOptions.VarType))
+                                if (tmpCM[i, 1].Equals("Dim " + formPerfTestOptions.VarName + " As New VBETools." + formPerfTestOptions.VarType))
                                 {
                                     boolDim = false;
                                     break;
@@ -549,7 +549,7 @@ namespace VBETools
                 {
 
                     // allow for multiple calls on one line (e.g. .. PTCalls.ProcStart sProcID: Do stuff...
-                    string sLine = oCM.get_Lines(iLine, 1);
+                    string sLine = oCM[iLine, 1];
                     foreach (string thisCall in sCalls)
                     {
                         if (sLine.Contains(thisCall))
@@ -609,7 +609,7 @@ namespace VBETools
                     iLine = lStart;
                     do
                     {
-                        String sLine = oCM.get_Lines(iLine, 1).Trim();
+                        String sLine = oCM[iLine, 1].Trim();
                         if (!sLine.Equals("") &&
                             !sLine.StartsWith("'") && !sLine.StartsWith("Rem "))
                         {
@@ -619,10 +619,10 @@ namespace VBETools
                             if (iLine <= iCodePos)
                             {
                                 // get the last line of preamble
-                                while (oCM.get_Lines(iCodePos, 1).EndsWith(" _")) iCodePos++;
+                                while (oCM[iCodePos, 1].EndsWith(" _")) iCodePos++;
                                 // check that there is actually something to add in here
                                 bool boolAdd = true;
-                                sLine = oCM.get_Lines(iCodePos, 1);
+                                sLine = oCM[iCodePos, 1];
                                 string[] checkEnds = { "End Sub", "End Function", "End Property" };
                                 foreach (string checkEnd in checkEnds)
                                 {
@@ -933,7 +933,7 @@ namespace VBETools
         {
             for (int iLine = 1; iLine <= cm.CountOfLines; iLine++)
             {
-                string sLine = cm.get_Lines(iLine, 1);
+                string sLine = cm[iLine, 1];
                 // remove declaration if it's PerfTestCalls - regex check is just for safety
                 if (Regex.IsMatch(sLine, "Dim \\w* As New VBETools.PerfTestSingle|Dim \\w* As New VBETools.PerfTestGlobal"))
                 {

@@ -47,6 +47,76 @@ namespace VBETools
             }
         }
 
+        /// <summary>
+        /// Puts the marker line at the active code pane's line, after removing an earlier marker,
+        /// and keeps that module and the workbook whose project holds it.
+        /// </summary>
+        public void SetRecordPosition()
+        {
+            CodePane pane = null;
+            VBComponent comp = null;
+            VBComponents comps = null;
+            VBProject proj = null;
+            VBProject wkbProj = null;
+            Workbooks wkbks = null;
+            Workbook wkb = null;
+            try
+            {
+                RemoveRecordMarker();
+                if (mWkb != null)
+                {
+                    mWkb.BeforeClose -= MWkb_BeforeClose;
+                    Marshal.ReleaseComObject(mWkb);
+                }
+                mWkb = null;
+                if (mToCM != null) Marshal.ReleaseComObject(mToCM);
+                mToCM = null;
+
+                pane = vbe.ActiveCodePane;
+                if (pane == null) return;
+                pane.GetSelection(out int line, out _, out _, out _);
+                mToCM = pane.CodeModule;
+                mToCM.InsertLines(line, MARK);
+
+                comp = mToCM.Parent;
+                comps = comp.Collection;
+                proj = comps.Parent;
+                wkbks = xl.Workbooks;
+                for (int i = 1; i <= wkbks.Count && mWkb == null; i++)
+                {
+                    wkb = wkbks[i];
+                    wkbProj = wkb.HasVBProject ? wkb.VBProject : null;
+                    if (wkbProj != null && wkbProj == proj)
+                    {
+                        mWkb = wkb;
+                        mWkb.BeforeClose += MWkb_BeforeClose;
+                    }
+                    else
+                    {
+                        Marshal.ReleaseComObject(wkb);
+                    }
+                    wkb = null;
+                    if (wkbProj != null) Marshal.ReleaseComObject(wkbProj);
+                    wkbProj = null;
+                }
+            }
+            catch (Exception e)
+            {
+                WriteLogEntry("Error " + e.Message);
+            }
+            finally
+            {
+                if (wkbProj != null) Marshal.ReleaseComObject(wkbProj);
+                if (wkb != null) Marshal.ReleaseComObject(wkb);
+                if (wkbks != null) Marshal.ReleaseComObject(wkbks);
+                if (proj != null) Marshal.ReleaseComObject(proj);
+                if (comps != null) Marshal.ReleaseComObject(comps);
+                if (comp != null) Marshal.ReleaseComObject(comp);
+                if (pane != null) Marshal.ReleaseComObject(pane);
+            }
+            Ribbon?.Invalidate();
+        }
+
         public void RemoveRecordMarker()
         {
             if (CanRecordAtMark)

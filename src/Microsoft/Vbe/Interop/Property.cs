@@ -24,7 +24,7 @@ namespace Microsoft.Vbe.Interop
         // Returns:
         //     The value of the property.
         [DispId(0)]
-        object Value
+        dynamic Value
         {
             // Marshalled as a VARIANT, so the getter can return any COM value type; callers must
             // cast the result to the type they expect.

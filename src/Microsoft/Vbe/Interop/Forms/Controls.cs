@@ -33,6 +33,6 @@ namespace Microsoft.Vbe.Interop.Forms
         [MethodImpl(MethodImplOptions.InternalCall)]
         [DispId(0)]
         [return: MarshalAs(UnmanagedType.IDispatch)]
-        object Item([In][MarshalAs(UnmanagedType.Struct)] object varg);
+        dynamic Item([In][MarshalAs(UnmanagedType.Struct)] object varg);
     }
 }

@@ -1,0 +1,27 @@
+// Stand-in: the base of every stand-in host object. The add-in releases each host object it gets
+// with Marshal.ReleaseComObject, which Mono allows only on COM objects; a class derived from a
+// [ComImport] class and given an object-creation callback is one.
+using System;
+using System.Runtime.InteropServices;
+
+namespace VBEHost
+{
+    [ComImport]
+    [Guid("7D3F1E2A-4B5C-4D6E-8F90-1A2B3C4D5E6F")]
+    public class ComObjectRoot
+    {
+    }
+
+    public abstract class ComObject : ComObjectRoot
+    {
+        /// <summary>
+        /// Called from each stand-in class's static constructor: Mono keeps the callback for the
+        /// class whose static constructor calls it.
+        /// </summary>
+        protected static void RegisterComClass()
+        {
+            ExtensibleClassFactory.RegisterObjectCreationCallback(
+                aggregator => Marshal.GetIUnknownForObject(new object()));
+        }
+    }
+}
