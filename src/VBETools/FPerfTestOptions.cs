@@ -155,7 +155,7 @@ namespace VBETools {
                 // Property accessors share one name, so the kind suffix keeps Get, Let and Set
                 // apart in the list.
                 vProcs.Add(sProc + (pk == vbext_ProcKind.vbext_pk_Get ? "_Get" : pk == vbext_ProcKind.vbext_pk_Let ? "_Let" : pk == vbext_ProcKind.vbext_pk_Set ? "_Set" : ""));
-                nLine += cm.get_ProcCountLines(sProc, pk) + 1;
+                nLine += cm.get_ProcCountLines(sProc, pk) - 1;
             }
             return vProcs;
         }
@@ -209,7 +209,7 @@ namespace VBETools {
                 r.Add("Dim " + txtVariableName.Text + " As New VBETools." + cboDeclaredAs.Text);
                 r.Add("");
             } else if (!chkAddRefs.Checked) {
-                sUse = "Application.VBE.Addins(\"VBETools.Connect\").object.";
+                sUse = "Application.VBE.Addins(\"VBETools.ConnectVBA\").object.";
             }
             // The array order must match the cboIdentifyBy items.
             string sProc = (new string[] { "LongRoutine", "Module.LongRoutine", "Project.Module.LongRoutine" })[cboIdentifyBy.SelectedIndex];

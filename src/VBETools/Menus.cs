@@ -690,7 +690,8 @@ namespace VBETools
                 // one; the finally unlocks even if a close throws.
                 LockWindowUpdate(Globals.vbeHWnd);
                 wins = Globals.vbe.Windows;
-                for (var i = 0; i < wins.Count; i++)
+                // Windows is 1-based, and a closed window leaves it, so the loop runs backwards.
+                for (var i = wins.Count; i >= 1; i--)
                 {
                     win = wins.Item(i);
                     // Because && binds tighter than ||, the LinkedWindowFrame test applies only to
