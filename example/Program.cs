@@ -80,7 +80,7 @@ static class Program
                 vbe.SelectComponent(component);
                 break;
             case "pick":
-                var form = ((StandInWindow)vbe.ActiveWindow).Component.DesignerStandIn;
+                var form = ((StandInWindow)((dynamic)vbe).ActiveWindow).Component.DesignerStandIn;
                 Pick(form, rest.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Select(form.Find).ToArray());
                 break;
             case "click":
@@ -115,7 +115,7 @@ static class Program
                     Console.WriteLine($"{button.Key}: \"{button.Value.Label}\" visible={button.Value.Visible} enabled={button.Value.Enabled}");
                 break;
             case "close":
-                host.Excel.WorkbooksStandIn[rest].Close(false);
+                ((dynamic)host.Excel.WorkbooksStandIn)[rest].Close(false);
                 break;
             case "call":
                 var callWords = rest.Split(' ');
@@ -137,8 +137,8 @@ static class Program
                 if (host.Excel != null) Console.WriteLine(host.Excel.CommandBarsStandIn.Dump());
                 break;
             case "windows":
-                foreach (StandInWindow window in vbe.WindowsStandIn)
-                    Console.WriteLine(window.Type + " " + window.Caption + (window == vbe.ActiveWindow ? " (active)" : ""));
+                foreach (dynamic window in vbe.WindowsStandIn)
+                    Console.WriteLine(window.Type + " " + window.Caption + (window == ((dynamic)vbe).ActiveWindow ? " (active)" : ""));
                 break;
             default:
                 Console.WriteLine("unknown command; type help");

@@ -54,17 +54,14 @@ namespace VBEHost
         public object Find(string path)
         {
             var parts = path.Split('/');
-            var controls = Bar(parts[0])?.ControlsStandIn;
-            object found = null;
-            for (var i = 1; i < parts.Length; i++)
+            object found = Bar(parts[0]);
+            for (var i = 1; i < parts.Length && found != null; i++)
             {
-                if (controls == null) return null;
-                var control = controls.Items.FirstOrDefault(c => c.Caption == parts[i]);
-                if (control == null) return null;
-                found = control;
-                controls = (control as StandInCommandBarPopup)?.ControlsStandIn;
+                var controls = found is StandInCommandBar bar ? bar.ControlsStandIn
+                    : found is StandInCommandBarPopup popup ? popup.ControlsStandIn : null;
+                found = controls == null ? null : controls.Items.FirstOrDefault(c => c.Caption == parts[i]);
             }
-            return parts.Length == 1 ? Bar(parts[0]) : found;
+            return found;
         }
 
         public string Dump()
@@ -91,7 +88,7 @@ namespace VBEHost
             menu.AddPopup("&Run", 30012);
             menu.AddPopup("&Tools", 30007);
             menu.AddPopup("&Add-Ins", 30038);
-            menu.AddPopup("&Window", 30009).AddButtons(("&Split", 302), ("Tile &Horizontally", 303), ("Tile &Vertically", 304), ("&Cascade", 305));
+            menu.AddPopup("&Window", 30009).ControlsStandIn.AddButtons(("&Split", 302), ("Tile &Horizontally", 303), ("Tile &Vertically", 304), ("&Cascade", 305));
             menu.AddPopup("&Help", 30010);
             cbs.AddBar("Standard", MsoBarPosition.msoBarTop, true).ControlsStandIn
                 .AddButtons(("&Save", 3), ("Cu&t", 21), ("&Copy", 19), ("&Paste", 22), ("&Undo", 128), ("&Redo", 129), ("Run Sub/UserForm", 186), ("&Break", 189), ("&Reset", 228));
@@ -135,7 +132,7 @@ namespace VBEHost
     {
         static StandInCommandBar() { RegisterComClass(); }
 
-        public StandInCommandBar(string name, int id, MsoBarPosition position, bool visible)
+        internal StandInCommandBar(string name, int id, MsoBarPosition position, bool visible)
         {
             Name = name;
             Id = id;

@@ -44,7 +44,7 @@ namespace VBEHost
         public Workbooks Workbooks => WorkbooksStandIn;
         public StandInWorkbooks WorkbooksStandIn { get; }
         public dynamic ActiveWorkbook => activeWorkbook;
-        public dynamic ActiveSheet => activeWorkbook?.ActiveSheetStandIn;
+        public dynamic ActiveSheet => activeWorkbook == null ? null : activeWorkbook.ActiveSheetStandIn;
         public dynamic Selection => selection;
         public Dialogs Dialogs { get; }
         public bool Recording => recordModule != null;
@@ -94,9 +94,7 @@ namespace VBEHost
         {
             if (Recording || !newWorkbook && activeWorkbook == null) return false;
             var wkb = newWorkbook ? AddWorkbook("Book" + nextBook++) : activeWorkbook;
-            var components = ((VBProject)wkb.Project).VBComponents;
-            var names = new HashSet<string>(Enumerable.Range(1, components.Count).Select(i => components.Item(i).Name),
-                StringComparer.OrdinalIgnoreCase);
+            var names = new HashSet<string>(wkb.Project.Components.Select(c => ((VBComponent)c).Name), StringComparer.OrdinalIgnoreCase);
             var n = 1;
             while (names.Contains("Module" + n)) n++;
             recordModule = wkb.Project.AddComponent("Module" + n, vbext_ComponentType.vbext_ct_StdModule).CodeModuleStandIn;
