@@ -186,6 +186,13 @@ namespace VBEHost
             foreach (var addIn in addIns) addIn.OnBeginShutdown(ref custom);
             for (var i = addIns.Count - 1; i >= 0; i--) addIns[i].OnDisconnection(ext_DisconnectMode.ext_dm_HostShutdown, ref custom);
             addIns.Clear();
+            // The host's main windows go: Windows frees their hot keys, and a NativeWindow that
+            // subclassed one lets go of it.
+            foreach (var window in new[] { VbeWindow, ExcelWindow })
+            {
+                Win32.DestroyWindow(window);
+                NativeWindow.FromHandle(window)?.ReleaseHandle();
+            }
             LicenseServer.Dispose();
         }
 

@@ -22,6 +22,9 @@ namespace VBEHost
         public static extern bool MoveWindow(IntPtr hWnd, int x, int y, int width, int height, bool repaint);
 
         [DllImport("libwin32.so")]
+        public static extern bool DestroyWindow(IntPtr hWnd);
+
+        [DllImport("libwin32.so")]
         public static extern int HotKeyId(uint modifiers, uint key, out IntPtr hWnd);
     }
 }

@@ -66,11 +66,13 @@ int GetClientRect(HWND hwnd, RECT *rect)
     return 1;
 }
 
-/* A hot key id may be registered once per window; Windows refuses a second registration. */
+/* Windows refuses a second registration of an id for the same window, and of a key combination
+ * that is registered already. */
 int RegisterHotKey(HWND hwnd, int id, unsigned mods, unsigned vk)
 {
     for (int i = 0; i < hotkey_count; i++)
-        if (hotkeys[i].hwnd == hwnd && hotkeys[i].id == id) return 0;
+        if ((hotkeys[i].hwnd == hwnd && hotkeys[i].id == id) || (hotkeys[i].mods == mods && hotkeys[i].vk == vk))
+            return 0;
     if (hotkey_count == MAX_ITEMS) return 0;
     hotkeys[hotkey_count].hwnd = hwnd;
     hotkeys[hotkey_count].id = id;
@@ -88,6 +90,16 @@ int UnregisterHotKey(HWND hwnd, int id)
             return 1;
         }
     return 0;
+}
+
+/* A destroyed window loses its hot keys, as Windows frees them. */
+int DestroyWindow(HWND hwnd)
+{
+    for (int i = hotkey_count - 1; i >= 0; i--)
+        if (hotkeys[i].hwnd == hwnd) hotkeys[i] = hotkeys[--hotkey_count];
+    int w = window_index(hwnd, 0);
+    if (w >= 0) windows[w] = windows[--window_count];
+    return 1;
 }
 
 /* The id of the hot key registered for these modifiers and key, and its window; 0 when none. */
