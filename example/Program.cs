@@ -60,7 +60,7 @@ static class Program
     static void Run(Host host, string command, string rest)
     {
         var vbe = host.Vbe;
-        var component = rest.Length == 0 ? null : host.Project?.Components.FirstOrDefault(c => c.Name == rest.Split(' ')[0]);
+        var component = rest.Length == 0 ? null : host.Project.Components.FirstOrDefault(c => c.Name == rest.Split(' ')[0]);
         switch (command)
         {
             case "help":
@@ -148,7 +148,7 @@ static class Program
 
     static dynamic Control(Host host, string path)
     {
-        return host.Vbe.CommandBarsStandIn.Find(path) ?? host.Excel?.CommandBarsStandIn.Find(path)
+        return host.Vbe.CommandBarsStandIn.Find(path) ?? (host.Excel == null ? null : host.Excel.CommandBarsStandIn.Find(path))
             ?? throw new ArgumentException("no control " + path);
     }
 

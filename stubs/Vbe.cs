@@ -23,6 +23,22 @@ namespace VBEHost
 
         internal static string[] SplitLines(string text) => Regex.Split(text ?? "", "\r\n|\n|\r");
 
+        /// <summary>
+        /// The VBE lays out each line the add-in writes: a colon between two statements, outside
+        /// strings and comments, is followed by one space.
+        /// </summary>
+        internal static string[] LayOut(string text) => SplitLines(text).Select(line =>
+        {
+            var quoted = false;
+            for (var i = 0; i < line.Length - 1; i++)
+            {
+                if (line[i] == '"') quoted = !quoted;
+                else if (!quoted && line[i] == '\'') break;
+                else if (!quoted && line[i] == ':' && line[i + 1] != ' ' && line[i + 1] != '=') line = line.Insert(i + 1, " ");
+            }
+            return line;
+        }).ToArray();
+
         internal static int Position(object index, int count, int first)
         {
             int i;
@@ -456,7 +472,7 @@ namespace VBEHost
         public void InsertLines(int Line, string String)
         {
             if (Line != lines.Count + 1) CheckLine(Line, 1);
-            lines.InsertRange(Line - 1, VbeRules.SplitLines(String));
+            lines.InsertRange(Line - 1, VbeRules.LayOut(String));
         }
 
         public void DeleteLines(int StartLine, int Count = 1)
@@ -469,7 +485,7 @@ namespace VBEHost
         {
             CheckLine(Line, 1);
             lines.RemoveAt(Line - 1);
-            lines.InsertRange(Line - 1, VbeRules.SplitLines(String));
+            lines.InsertRange(Line - 1, VbeRules.LayOut(String));
         }
 
         private void CheckLine(int start, int count)

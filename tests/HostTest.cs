@@ -108,7 +108,7 @@ namespace VBETools.Tests
         protected static void Click(Form form, string button) => Find<Button>(form, button).PerformClick();
 
         /// <summary>A button or menu item of the VBE's (or else Excel's) command bars, by path.</summary>
-        protected dynamic Control(string path) => host.Vbe.CommandBarsStandIn.Find(path) ?? host.Excel?.CommandBarsStandIn.Find(path);
+        protected dynamic Control(string path) => host.Vbe.CommandBarsStandIn.Find(path) ?? (host.Excel == null ? null : host.Excel.CommandBarsStandIn.Find(path));
 
         public void Dispose()
         {

@@ -583,7 +583,7 @@ namespace VBETools
                             // The cut goes back to the space before the call, which removes any
                             // prefix such as "PTCalls." along with the call.
                             iPos = sLine.Substring(0, iPos).Contains(" ")
-                                ? sLine.Substring(0, iPos).LastIndexOf(" ") : 1;
+                                ? sLine.Substring(0, iPos).LastIndexOf(" ") + 2 : 1;
                             sLine = sLine.Substring(0, iPos - 1) + sLine.Substring(charPos);
                             // remove the line if nothing is left
                             if (sLine.Trim().Equals(""))
