@@ -109,5 +109,16 @@ namespace VBETools.Tests
             host = null;
             Assert.True(button.Deleted);
         }
+
+        [Fact]
+        public void With_renaming_turned_off_excel_gets_no_rename_button_and_unloads()
+        {
+            SetOption("RenameControl", "N");
+            Start(inExcel: true);
+            Assert.Null(Control("ActiveX Control/Rename Control and Code"));
+
+            Assert.Null(Record.Exception(() => host.Unload()));
+            host = null;
+        }
     }
 }

@@ -61,7 +61,7 @@ namespace VBETools
             {
                 Globals.WriteLogEntry("Error " + e.Message);
             }
-            Marshal.ReleaseComObject(oBtn); // 2.14
+            if (oBtn != null) Marshal.ReleaseComObject(oBtn); // 2.14
             oBtn = null;
             // Releasing the Excel reference and forcing collection lets Excel drop the add-in's
             // hold on it.
