@@ -153,6 +153,7 @@ namespace VBETools.Tests
         {
             Start();
             Assert.True(Control("Menu Bar/&VBE Tools/Performance Tester: Show Results Window").Click());
+            host.Wait(500);
             StandInWindow window = ((dynamic)host.Vbe.WindowsStandIn).Item(1);
             var resultWindow = window.Frame.Controls.OfType<PerfTestResultWindow>().Single();
             dynamic pt = host.AddInObject();
@@ -164,6 +165,7 @@ namespace VBETools.Tests
             pt.PerfTestProcEnd("Fast");
 
             pt.PerfTestStopMonitoring(PerfTestOutput.ResultWindow, "");
+            host.Wait(500);
 
             Assert.True(window.Visible);
             Assert.Equal(DockStyle.Fill, resultWindow.Dock);

@@ -53,7 +53,6 @@ namespace VBETools
 
             // Only the columns added below are shown, not one per property of the bound items.
             dataGrid.AutoGenerateColumns = false;
-            dataGrid.AutoSize = true;
             dataGrid.AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.None;
 
             dataGrid.Columns.Clear();
