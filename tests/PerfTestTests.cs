@@ -24,12 +24,13 @@ namespace VBETools.Tests
         private dynamic AddCalls => Control("Menu Bar/&VBE Tools/Performance Tester: Add Calls...");
 
         /// <summary>Answers the options dialog; scope and identify-by are the lists' indexes.</summary>
-        private void ChooseOptions(int scope, int identifyBy, string startProc, bool addRefs, bool useVar) =>
+        private void ChooseOptions(int scope, int identifyBy, string startProc, bool addRefs, bool useVar, bool startEnd = true, bool startStop = true) =>
             Answer("Performance Tester Options", f =>
             {
+                Find<CheckBox>(f, "chkAddProcStartEnd").Checked = startEnd;
                 Find<ComboBox>(f, "cboAddCallsTo").SelectedIndex = scope;
                 Find<ComboBox>(f, "cboIdentifyBy").SelectedIndex = identifyBy;
-                Find<CheckBox>(f, "chkAddStartStopMonitoring").Checked = startProc != null;
+                Find<CheckBox>(f, "chkAddStartStopMonitoring").Checked = startProc != null && startStop;
                 Find<ComboBox>(f, "cboProcedureNames").SelectedIndex = Find<ComboBox>(f, "cboProcedureNames").Items.IndexOf(startProc ?? "");
                 Find<CheckBox>(f, "chkUseCallStack").Checked = false;
                 Find<CheckBox>(f, "chkResultsWindow").Checked = true;
@@ -81,6 +82,28 @@ namespace VBETools.Tests
         }
 
         [Fact]
+        public void An_unchecked_box_leaves_out_its_calls_while_the_other_box_adds_them()
+        {
+            Start();
+            var module = Load("Module1.bas", Source);
+            host.Vbe.ShowCodeWindow(module, 4);
+            ChooseOptions(1, 0, "Module1.Main", addRefs: false, useVar: false, startEnd: false);
+            Assert.True(AddCalls.Click());
+            Assert.Equal(string.Join("\r\n", "Option Explicit", "", "Sub Main()", AddInObject + "PerfTestStartMonitoring", "    Work",
+                AddInObject + "PerfTestStopMonitoring PerfTestOutput_ResultWindow, \"\"", "End Sub", "",
+                "Function Work() As Long", "    If Work = 0 Then Exit Function", "    Work = 1", "End Function"), Code(module));
+
+            Assert.True(Control("Menu Bar/&VBE Tools/Performance Tester: Remove Calls from Module").Click());
+            ChooseOptions(1, 0, "Module1.Main", addRefs: false, useVar: false, startStop: false);
+            Assert.True(AddCalls.Click());
+
+            AssertAllAnswered();
+            Assert.DoesNotContain("Monitoring", Code(module));
+            Assert.Contains(AddInObject + "PerfTestProcStart \"Main\"", Code(module));
+            Assert.Contains(AddInObject + "PerfTestProcEnd \"Work\": Exit Function", Code(module));
+        }
+
+        [Fact]
         public void Removing_calls_from_a_module_keeps_the_reference_and_from_the_project_drops_it()
         {
             Start();
@@ -107,7 +130,7 @@ namespace VBETools.Tests
         public void End_calls_go_before_each_exit_and_end_but_not_into_strings_or_comments()
         {
             Start();
-            var module = Load("Module1.bas", "Sub Check(ByVal x As Long)", "    ' Exit Sub when x is 0", "    If x = 0 Then Exit Sub", "    MsgBox \"Exit Sub\"", "End Sub");
+            var module = Load("Module1.bas", "Sub Check(ByVal x As Long)", "    ' Exit Sub when x is 0", "    If x = 0 Then Exit Sub", "    MsgBox \"Exit Sub now\", vbInformation", "End Sub");
             host.Vbe.ShowCodeWindow(module, 3);
             ChooseOptions(2, 0, null, addRefs: false, useVar: false);
 
@@ -118,7 +141,7 @@ namespace VBETools.Tests
                 AddInObject + "PerfTestProcStart \"Check\"",
                 "    ' Exit Sub when x is 0",
                 "If x = 0 Then " + AddInObject + "PerfTestProcEnd \"Check\": Exit Sub",
-                "    MsgBox \"Exit Sub\"",
+                "    MsgBox \"Exit Sub now\", vbInformation",
                 AddInObject + "PerfTestProcEnd \"Check\"",
                 "End Sub"), Code(module));
         }

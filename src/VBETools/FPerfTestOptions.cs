@@ -341,6 +341,8 @@ namespace VBETools {
             VarType       = cboDeclaredAs.Text;
             StartProc     = cboProcedureNames.Text;
             CallStack     = chkUseCallStack.Checked;
+            AddProcStartEnd        = chkAddProcStartEnd.Checked;
+            AddStartStopMonitoring = chkAddStartStopMonitoring.Checked;
             // Each checked destination adds its flag, so the result can hold any combination,
             // including None.
             OutputTo      = (chkResultsWindow.Checked ? PerfTestOutput.ResultWindow : PerfTestOutput.None)
@@ -715,6 +717,8 @@ namespace VBETools {
         internal string VarType { get; set; }
         internal string StartProc { get; set; }
         internal bool CallStack { get; set; }
+        internal bool AddProcStartEnd { get; set; }
+        internal bool AddStartStopMonitoring { get; set; }
         internal PerfTestOutput OutputTo { get; set; }
         /// <summary>
         /// The member order is the index order of cboAddCallsTo and cboIdentifyBy; reordering would

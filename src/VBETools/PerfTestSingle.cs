@@ -309,8 +309,9 @@ namespace VBETools
                                         string sProcID = sProcId[(int)formPerfTestOptions.IdentifyBy];
 
                                         // see if the specified "strip from" procedure matches the one from the code block
-                                        if ((formPerfTestOptions.Scope != FPerfTestOptions.AddCallsScope.Procedure)
-                                            || (sProc.Equals(procToStripFrom) && (kind == vbk)))
+                                        if (formPerfTestOptions.AddProcStartEnd
+                                            && ((formPerfTestOptions.Scope != FPerfTestOptions.AddCallsScope.Procedure)
+                                            || (sProc.Equals(procToStripFrom) && (kind == vbk))))
                                         {
                                             // get the procedure length
                                             int codeEnd = codeStart + tmpCM.get_ProcCountLines(sProc, kind) - 1;
@@ -324,7 +325,8 @@ namespace VBETools
                                         // pass runs after the ProcStart and ProcEnd pass, the
                                         // monitoring calls are inserted outside the procedure's
                                         // own timing calls.
-                                        if (formPerfTestOptions.StartProc.Equals(vbcTmp.Name + "." + procName))
+                                        if (formPerfTestOptions.AddStartStopMonitoring
+                                            && formPerfTestOptions.StartProc.Equals(vbcTmp.Name + "." + procName))
                                         {
                                             // get the procedure length
                                             int codeEnd = codeStart + tmpCM.get_ProcCountLines(sProc, kind) - 1;
@@ -739,11 +741,11 @@ namespace VBETools
                 {
                     i = sLine.IndexOf("\"", i + 1);
                 }
-                else if (sLine.Substring(i, 1).Equals("'") || sLine.Substring(i, 4).Equals("Rem "))
+                else if (sLine.Substring(i, 1).Equals("'") || string.CompareOrdinal(sLine, i, "Rem ", 0, 4) == 0)
                 {
                     break;
                 }
-                else if (sLine.Substring(i, sEnd.Length).Equals(sEnd))
+                else if (string.CompareOrdinal(sLine, i, sEnd, 0, sEnd.Length) == 0)
                 {
                     // add the call to end of proc
                     if (StartStopMon)
