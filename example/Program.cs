@@ -4,8 +4,11 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using Microsoft.Vbe.Interop;
 using VBEHost;
+
+[assembly: InternalsVisibleTo("VBETools.Tests")]
 
 static class Program
 {
@@ -24,8 +27,9 @@ static class Program
   record <line>                   Excel: do what the macro recorder writes as this line
   ribbon [click <id>]             Excel: print the ribbon buttons, or click one
   close <workbook>                Excel: close a workbook
-  call <method> [argument ...]    call the add-in's object as VBA would
-  print <component>               print a module's code
+  call <member> [argument ...]    call the add-in's object as VBA would (a method, else read a property)
+  type <component> <text>         type a line at the end of a module's code
+  print <component>               print a form's controls or a sheet's ActiveX controls, then the code
   bars                            print the command bars
   windows                         list the open windows
   quit                            unload the add-ins and stop";
@@ -57,7 +61,7 @@ static class Program
         host.Unload();
     }
 
-    static void Run(Host host, string command, string rest)
+    internal static void Run(Host host, string command, string rest)
     {
         var vbe = host.Vbe;
         var component = rest.Length == 0 ? null : host.Project.Components.FirstOrDefault(c => c.Name == rest.Split(' ')[0]);
@@ -81,7 +85,7 @@ static class Program
                 break;
             case "pick":
                 var form = ((StandInWindow)((dynamic)vbe).ActiveWindow).Component.DesignerStandIn;
-                Pick(form, rest.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Select(form.Find).ToArray());
+                Pick(form, rest.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Select(name => form.Find(name)).ToArray());
                 break;
             case "click":
                 Console.WriteLine(Control(host, rest).Click() ? "clicked" : "disabled");
@@ -120,7 +124,7 @@ static class Program
             case "call":
                 var callWords = rest.Split(' ');
                 var target = host.AddInObject();
-                var method = target.GetType().GetMethod(callWords[0]);
+                var method = target.GetType().GetMethod(callWords[0]) ?? target.GetType().GetProperty(callWords[0]).GetGetMethod();
                 var parameters = method.GetParameters();
                 var arguments = parameters.Select((p, i) => i + 1 < callWords.Length
                     ? (p.ParameterType.IsEnum ? Enum.Parse(p.ParameterType, callWords[i + 1]) : Convert.ChangeType(callWords[i + 1], p.ParameterType))
@@ -129,7 +133,19 @@ static class Program
                 if (result is Array array) foreach (var item in array) Console.WriteLine(item);
                 else if (result != null) Console.WriteLine(result);
                 break;
+            case "type":
+                var typed = rest.Split(new[] { ' ' }, 2);
+                var module = component.CodeModuleStandIn;
+                module.InsertLines(module.CountOfLines + 1, typed.Length > 1 ? typed[1] : "");
+                break;
             case "print":
+                if (component.DesignerStandIn != null)
+                    foreach (var c in component.DesignerStandIn.AllControls)
+                        Console.WriteLine($"[{c.Name}] Left {c.Left}, Top {c.Top}, Width {c.Width}, Height {c.Height}");
+                if (host.Excel != null)
+                    foreach (StandInWorkbook book in host.Excel.WorkbooksStandIn)
+                        foreach (var sheetOfModule in book.Sheets.Where(s => book.Project == component.Project && s.CodeName == component.Name))
+                            foreach (var oleObject in sheetOfModule.OLEObjects) Console.WriteLine($"[{oleObject.Name}]");
                 Console.WriteLine(component.CodeModuleStandIn.Text);
                 break;
             case "bars":
