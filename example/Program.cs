@@ -19,7 +19,7 @@ static class Program
   select <component>              select it in the project explorer
   pick [control ...]              select controls on the active designer (none: the form itself)
   click <bar>/<caption>/...       click a menu item or toolbar button
-  choose <bar>/<caption> <item>   choose an item of a combo box
+  choose <bar>/<caption> <item>   choose an item (its text may have spaces) of a combo box
   key <alt|shift+alt|ctrl+alt> <left|right|up|down>   press a hot key
   wait <milliseconds>             let time pass
   front <vbe|excel>               bring the VBE or Excel to the front
@@ -91,8 +91,9 @@ static class Program
                 Console.WriteLine(Control(host, rest).Click() ? "clicked" : "disabled");
                 break;
             case "choose":
-                var split = rest.LastIndexOf(' ');
-                Console.WriteLine(Control(host, rest.Substring(0, split)).Choose(rest.Substring(split + 1)) ? "chosen" : "disabled");
+                var split = Enumerable.Range(0, rest.Length).Where(i => rest[i] == ' ')
+                    .FirstOrDefault(i => Control(host, rest.Substring(0, i), false) is StandInCommandBarComboBox);
+                Console.WriteLine(Control(host, split > 0 ? rest.Substring(0, split) : rest).Choose(rest.Substring(split + 1)) ? "chosen" : "disabled");
                 break;
             case "key":
                 var keyWords = rest.Split(' ');
@@ -162,10 +163,10 @@ static class Program
         }
     }
 
-    static dynamic Control(Host host, string path)
+    static dynamic Control(Host host, string path, bool required = true)
     {
         return host.Vbe.CommandBarsStandIn.Find(path) ?? (host.Excel == null ? null : host.Excel.CommandBarsStandIn.Find(path))
-            ?? throw new ArgumentException("no control " + path);
+            ?? (required ? throw new ArgumentException("no control " + path) : (object)null);
     }
 
     /// <summary>

@@ -34,9 +34,11 @@ namespace VBETools.Tests
             Run("design", "frmOrder");
             Run("pick", "CommandButton1");
             Assert.Equal("pressed", Run("key", "alt right").Trim());
+            Assert.Equal("chosen", Run("choose", "VBE Tools Control Nudger/Nudge: Bottom/Right Edge").Trim());
+            Run("click", "VBE Tools Control Nudger/Down");
 
             Assert.Equal(string.Join(Environment.NewLine,
-                "[CommandButton1] Left 12.75, Top 12, Width 72, Height 24",
+                "[CommandButton1] Left 12.75, Top 12, Width 72, Height 24.75",
                 "[Frame1] Left 12, Top 48, Width 150, Height 60",
                 "[TextBox1] Left 6, Top 6, Width 120, Height 18",
                 "Private Sub CommandButton1_Click()\r\n    TextBox1.Text = \"Ordered\"\r\n    CommandButton1.Enabled = False\r\nEnd Sub", ""),
