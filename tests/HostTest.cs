@@ -11,7 +11,7 @@ namespace VBETools.Tests
 {
     /// <summary>
     /// Each test starts from clean settings, registers the add-in as regasm would and starts a
-    /// stand-in host that loads it from the registry.
+    /// stand-in host that loads it from the registry; it clears the settings again when it ends.
     /// </summary>
     public abstract class HostTest : IDisposable
     {
@@ -23,11 +23,16 @@ namespace VBETools.Tests
 
         protected HostTest()
         {
+            ClearSettings();
+            answerTimer.Tick += AnswerDialog;
+            answerTimer.Start();
+        }
+
+        private static void ClearSettings()
+        {
             Registry.CurrentUser.DeleteSubKeyTree(@"Software\Office Addins\VBE Tools", false);
             Registry.CurrentUser.DeleteSubKeyTree(@"Software\Microsoft\VBA\VBE\6.0", false);
             Registry.CurrentUser.DeleteSubKeyTree(@"Software\Microsoft\Office\Excel", false);
-            answerTimer.Tick += AnswerDialog;
-            answerTimer.Start();
         }
 
         protected static void SetOption(string name, string value) => Registry.SetValue(Host.SettingsKey, name, value);
@@ -118,6 +123,7 @@ namespace VBETools.Tests
             // An add-in object left for the finalizer must not outlive its host.
             GC.Collect();
             GC.WaitForPendingFinalizers();
+            ClearSettings();
         }
     }
 }
