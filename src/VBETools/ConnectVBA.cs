@@ -63,6 +63,7 @@ namespace VBETools
 
                 // Delete VBE dropdown menu, must happen before ReleaseComObject(Globals.xl, Globals.addIn & Globals.vbe)
                 if (Globals.menus != null) Globals.menus.RemoveVBEMenus(closing: true);
+                if (Globals.menus != null) GC.SuppressFinalize(Globals.menus);
             }
             catch (Exception e)
             {
