@@ -160,13 +160,13 @@ namespace VBETools
                 if (ocs != null)
                     Marshal.ReleaseComObject(ocs);
                 ocs = null;
-                if (of != null)
+                if (of != null && !boolOK)
                     Marshal.ReleaseComObject(of);
                 of = null;
                 if (op != null)
                     Marshal.ReleaseComObject(op);
                 op = null;
-                if (omp != null)
+                if (omp != null && !boolOK)
                     Marshal.ReleaseComObject(omp);
                 omp = null;
                 // The returned control must stay alive for the caller, so it is released here only
