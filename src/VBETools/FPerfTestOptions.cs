@@ -80,7 +80,7 @@ namespace VBETools {
                             if (null != sProc) {
                                 sProc += pk == vbext_ProcKind.vbext_pk_Get ? " [Get]" : pk == vbext_ProcKind.vbext_pk_Set ? " [Set]" : pk == vbext_ProcKind.vbext_pk_Let ? " [Let]" : "";
                                 cboAddCallsTo.Items.Add("Selected procedure (" + sProc + ")");
-                                cboProcedureNames.SelectedItem = c.Name + "." + sProc;
+                                cboProcedureNames.SelectedItem = c.Name + "." + sProc.Replace(" [", "_").TrimEnd(']');
                             }
                         }
                     }
@@ -193,7 +193,7 @@ namespace VBETools {
 
             // The name is checked only when a variable will actually be declared; otherwise any
             // text passes. Empty text fails, since the pattern needs at least one character.
-            bool bIsVariableNameValid = Regex.IsMatch(txtVariableName.Text, @"^[a-zA-Z0-9_]+$") || !chkAddRefs.Checked || !chkUsingVar.Checked;
+            bool bIsVariableNameValid = Regex.IsMatch(txtVariableName.Text, @"^[a-zA-Z][a-zA-Z0-9_]*$") || !chkAddRefs.Checked || !chkUsingVar.Checked;
             txtVariableName.BackColor = bIsVariableNameValid ? SystemColors.Window : Color.Red;
             // OK stays disabled while the name is invalid, so btnOK_Click never saves a rejected
             // name.
