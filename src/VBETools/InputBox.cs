@@ -63,9 +63,12 @@ namespace VBETools
 
             // The dialog result comes from the buttons' DialogResult, so Enter maps to OK and
             // Escape to Cancel via AcceptButton and CancelButton.
-            if (form.ShowDialog() == DialogResult.OK)
+            using (form)
             {
-                return textBox.Text;
+                if (form.ShowDialog() == DialogResult.OK)
+                {
+                    return textBox.Text;
+                }
             }
             // An empty string means cancel, so a caller cannot tell that from an OK with a cleared
             // box.
