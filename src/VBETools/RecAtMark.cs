@@ -176,19 +176,24 @@ namespace VBETools
                     wkbks = xl.Workbooks;
                     for (int i = wkbks.Count; i >= 1; i--)
                     {
+                        if (wkb != null) Marshal.ReleaseComObject(wkb);
                         wkb = wkbks[i];
                         if ((bool)wkb.HasVBProject)
                         {
+                            if (VBProj != null) Marshal.ReleaseComObject(VBProj);
                             VBProj = (VBProject)wkb.VBProject;
                             // Locked projects cannot be read, so they are skipped.
                             if ((int)VBProj.Protection == (int)vbext_ProjectProtection.vbext_pp_none)
                             {
+                                if (oMods != null) Marshal.ReleaseComObject(oMods);
                                 oMods = VBProj.VBComponents;
                                 for (int j = 1; j <= oMods.Count; j++)
                                 {
+                                    if (oMod != null) Marshal.ReleaseComObject(oMod);
                                     oMod = oMods.Item(j);
                                     if (oMod.Type == vbext_ComponentType.vbext_ct_StdModule)
                                     {
+                                        if (oRec != null) Marshal.ReleaseComObject(oRec);
                                         oRec = oMod.CodeModule;
                                         // A plain text check on the module comes before the
                                         // procedure lookup.
