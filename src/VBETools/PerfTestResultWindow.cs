@@ -217,6 +217,10 @@ namespace VBETools
             {
                 components.Dispose();
             }
+            if (disposing && _subClassingWindow != null)
+            {
+                _subClassingWindow.ReleaseHandle();
+            }
             base.Dispose(disposing);
         }
 
