@@ -1,5 +1,3 @@
-#pragma warning restore 1591
-
 using System;
 using VBE = Microsoft.Vbe.Interop;
 
