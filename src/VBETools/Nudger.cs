@@ -219,16 +219,16 @@ namespace VBETools
     {
       switch (key)
       {
-        case 40:
+        case OnKey.KEY_DOWN:
           return "Down";
 
-        case 38:
+        case OnKey.KEY_UP:
           return "Up";
 
-        case 37:
+        case OnKey.KEY_LEFT:
           return "Left";
 
-        case 39:
+        case OnKey.KEY_RIGHT:
           return "Right";
 
         default:
@@ -237,20 +237,21 @@ namespace VBETools
     }
 
     /// <summary>
-    /// Only these exact masks map to an edge, with 1 giving "Control", 5 "Top/Left Edge" and 3
-    /// "Bottom/Right Edge"; any other combination, including no modifier, gives an empty edge.
+    /// Only these exact masks map to an edge, with Alt giving "Control", Shift+Alt "Top/Left Edge"
+    /// and Ctrl+Alt "Bottom/Right Edge"; any other combination, including no modifier, gives an
+    /// empty edge.
     /// </summary>
     private string edgeFromShift(uint shift)
     {
       switch (shift)
       {
-        case 1:
+        case OnKey.MOD_ALT:
           return "Control";
 
-        case 5:
+        case OnKey.MOD_ALT | OnKey.MOD_SHIFT:
           return "Top/Left Edge";
 
-        case 3:
+        case OnKey.MOD_ALT | OnKey.MOD_CONTROL:
           return "Bottom/Right Edge";
 
         default:
