@@ -251,11 +251,11 @@ namespace VBETools
             // as masking with 0xFFFF.
             if ((dw & 0x8000) > 0)
             {
-                return (int)(0x8000 | (dw & 0x7FFF));
+                return 0x8000 | (dw & 0x7FFF);
             }
             else
             {
-                return (int)(dw & 0xFFFF);
+                return dw & 0xFFFF;
             }
         }
     }

@@ -65,7 +65,7 @@ namespace VBETools
             get
             {
                 // A zero count yields 0 instead of dividing by zero, which would give NaN.
-                return Count == 0 ? 0 : this.TotalMilliseconds / (double)this.Count;
+                return Count == 0 ? 0 : this.TotalMilliseconds / this.Count;
             }
         }
 

@@ -256,7 +256,7 @@ namespace VBETools
                 else if (!formPerfTestOptions.AddRefs)
                 {
                     // can't use Global.ptCalls from VBA because it won't see it; therefore using type library
-                    strPerfRef = "Application.VBE.Addins(\"VBETools.ConnectVBA\")." + "Object" + ".";
+                    strPerfRef = "Application.VBE.Addins(\"VBETools.ConnectVBA\").Object.";
                 }
 
                 activeProject = Globals.vbe.ActiveVBProject;

@@ -178,12 +178,12 @@ namespace VBETools
                     {
                         if (wkb != null) Marshal.ReleaseComObject(wkb);
                         wkb = wkbks[i];
-                        if ((bool)wkb.HasVBProject)
+                        if (wkb.HasVBProject)
                         {
                             if (VBProj != null) Marshal.ReleaseComObject(VBProj);
-                            VBProj = (VBProject)wkb.VBProject;
+                            VBProj = wkb.VBProject;
                             // Locked projects cannot be read, so they are skipped.
-                            if ((int)VBProj.Protection == (int)vbext_ProjectProtection.vbext_pp_none)
+                            if (VBProj.Protection == vbext_ProjectProtection.vbext_pp_none)
                             {
                                 if (oMods != null) Marshal.ReleaseComObject(oMods);
                                 oMods = VBProj.VBComponents;
