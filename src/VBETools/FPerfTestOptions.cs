@@ -302,15 +302,15 @@ namespace VBETools {
             CheckOK();
         }
 
-        private void cboOutputWindow_CheckedChanged(object sender, EventArgs e) {
+        private void chkResultsWindow_CheckedChanged(object sender, EventArgs e) {
             CheckOK();
         }
 
-        private void cboOutputClipboard_CheckedChanged(object sender, EventArgs e) {
+        private void chkClipboard_CheckedChanged(object sender, EventArgs e) {
             CheckOK();
         }
 
-        private void cboOutputFile_CheckedChanged(object sender, EventArgs e) {
+        private void chkOutputFile_CheckedChanged(object sender, EventArgs e) {
             CheckOK();
         }
 
@@ -606,7 +606,7 @@ namespace VBETools {
             this.chkOutputFile.TabIndex = 10;
             this.chkOutputFile.Text = "File";
             this.chkOutputFile.UseVisualStyleBackColor = true;
-            this.chkOutputFile.CheckedChanged += new System.EventHandler(this.cboOutputFile_CheckedChanged);
+            this.chkOutputFile.CheckedChanged += new System.EventHandler(this.chkOutputFile_CheckedChanged);
             // 
             // chkClipboard
             // 
@@ -616,7 +616,7 @@ namespace VBETools {
             this.chkClipboard.TabIndex = 9;
             this.chkClipboard.Text = "Clipboard";
             this.chkClipboard.UseVisualStyleBackColor = true;
-            this.chkClipboard.CheckedChanged += new System.EventHandler(this.cboOutputClipboard_CheckedChanged);
+            this.chkClipboard.CheckedChanged += new System.EventHandler(this.chkClipboard_CheckedChanged);
             // 
             // chkResultsWindow
             // 
@@ -626,7 +626,7 @@ namespace VBETools {
             this.chkResultsWindow.TabIndex = 8;
             this.chkResultsWindow.Text = "Results Window";
             this.chkResultsWindow.UseVisualStyleBackColor = true;
-            this.chkResultsWindow.CheckedChanged += new System.EventHandler(this.cboOutputWindow_CheckedChanged);
+            this.chkResultsWindow.CheckedChanged += new System.EventHandler(this.chkResultsWindow_CheckedChanged);
             // 
             // chkUseCallStack
             // 

@@ -485,11 +485,11 @@ namespace VBETools
                     com = Globals.vbe.SelectedVBComponent;
 
                     // The literal runs of spaces are there to line up the values in the tooltip.
-                    var size2 = "Project:           " + pro.Name + "\r\rComponent:  " + com.Name + "\r\rSize:                 " + size.ToString("#,##0") + " bytes";
+                    var tooltip = "Project:           " + pro.Name + "\r\rComponent:  " + com.Name + "\r\rSize:                 " + size.ToString("#,##0") + " bytes";
 
-                    if (!size2.Equals(btnModSize.TooltipText))
+                    if (!tooltip.Equals(btnModSize.TooltipText))
                     {
-                        btnModSize.TooltipText = size2;
+                        btnModSize.TooltipText = tooltip;
                     }
                 }
                 else

@@ -109,7 +109,7 @@ namespace VBETools
         internal void ShowResults(List<PerfTestResult> results)
         {
             // Only TotalMilliseconds is checked, so one format fits all three duration columns.
-            var over1houTotal = false;
+            var over1hourTotal = false;
             var over1minItem = false;
 
             foreach (var item in results)
@@ -123,7 +123,7 @@ namespace VBETools
                 // and the loop can stop.
                 if (item.TotalMilliseconds > 1000 * 60 * 60)
                 {
-                    over1houTotal = true;
+                    over1hourTotal = true;
                     break;
                 }
             }
@@ -134,7 +134,7 @@ namespace VBETools
             for (var i=3; i<=5; i++)
             {
                 dataGrid.Columns[i].DefaultCellStyle.Format =
-                    (over1houTotal ? "HH:" : "") + 
+                    (over1hourTotal ? "HH:" : "") + 
                     (over1minItem ? "mm:s" : "") + 
                     "s.fff";
             }

@@ -305,8 +305,8 @@ namespace VBETools
 
                                         // IdentifyBy indexes this array: 0 is the bare name, 1 is
                                         // Module.Proc and 2 is Project.Module.Proc.
-                                        string[] sProcId = { sProc + type, vbcTmp.Name + "." + sProc + type, activeProject.Name + "." + vbcTmp.Name + "." + sProc + type };
-                                        string sProcID = sProcId[(int)formPerfTestOptions.IdentifyBy];
+                                        string[] sProcIds = { sProc + type, vbcTmp.Name + "." + sProc + type, activeProject.Name + "." + vbcTmp.Name + "." + sProc + type };
+                                        string sProcID = sProcIds[(int)formPerfTestOptions.IdentifyBy];
 
                                         // see if the specified "strip from" procedure matches the one from the code block
                                         if (formPerfTestOptions.AddProcStartEnd
