@@ -149,10 +149,6 @@ namespace VBETools
         Ws = null;
         if (W  != null) System.Runtime.InteropServices.Marshal.ReleaseComObject(W);
         W  = null;
-        // cB is already released and set to null above, so this second check finds null and does
-        // nothing.
-        if (cB != null) System.Runtime.InteropServices.Marshal.ReleaseComObject(cB);
-        cB = null;
       }
     }
 
